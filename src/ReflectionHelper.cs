@@ -63,8 +63,13 @@ namespace CalmCentral
 		{
 			var property = obj.GetType().GetProperty( propertyName );
 			var result = ( property != null ? property.GetValue( obj, null ) : null );
-			value = ( result is T ? (T)result : default(T) );
-			return ( result is T );
+			if ( result is T )
+			{
+				value = (T)result;
+				return true;
+			}
+			value = default(T);
+			return false;
 		}
 		
 		/// <summary>
