@@ -85,12 +85,15 @@ namespace CalmCentral
 			// re-enters the same lock on the same thread.
 			lock ( users )
 			{
-				for ( int i = 0; i < this.users.Count; i++ )
+				// A copy, so a member that leaves while handling the message does not make the next
+				// one miss it; a member that has left by its turn is passed over.
+				var members = this.Users;
+				for ( int i = 0; i < members.Length; i++ )
 				{
 					// Reference comparison skips the sender; every other member gets the message
 					// even without a matching receiver.
-					if ( this.users[i] != sender )
-						this.users[i].SendMessageNoCheck( this, sender, messageID, args );
+					if ( members[i] != sender && this.users.Contains( members[i] ) )
+						members[i].SendMessageNoCheck( this, sender, messageID, args );
 				}
 			}
 		}
@@ -111,12 +114,13 @@ namespace CalmCentral
 			
 			lock ( users )
 			{
-				for ( int i = 0; i < this.users.Count; i++ )
+				var members = this.Users;
+				for ( int i = 0; i < members.Length; i++ )
 				{
 					// Each member resolves the name through its own receivers first, then its
 					// default listener.
-					if ( this.users[i] != sender )
-						this.users[i].SendMessageNoCheck( this, sender, messageName, args );
+					if ( members[i] != sender && this.users.Contains( members[i] ) )
+						members[i].SendMessageNoCheck( this, sender, messageName, args );
 				}
 			}
 		}

@@ -99,9 +99,9 @@ namespace CalmCentral
 			int uid = user.ID;
 			lock ( users )
 			{
-				// The ID range and null check make a second unregister of the same user return
-				// false.
-				if ( uid >= 0 && uid < users.Count && users[uid] != null )
+				// The ID range and identity check make a second unregister of the same user return
+				// false, even once a new user holds the reused ID.
+				if ( uid >= 0 && uid < users.Count && users[uid] == user )
 				{
 					// Remove the user visually off the list
 					var uname = users[uid].Name.ToLower();
@@ -167,8 +167,12 @@ namespace CalmCentral
 		/// </summary>
 		public static ComChannel[] GetAllChannels()
 		{
-			// Not locked; a copy of the channel list at the moment of the call.
-			return channels.ToArray();
+			// A copy of the channel list at the moment of the call, taken under the lock that
+			// guards its changes.
+			lock ( channels )
+			{
+				return channels.ToArray();
+			}
 		}
 		
 		/// <summary>

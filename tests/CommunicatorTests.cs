@@ -41,6 +41,9 @@ namespace CalmCentral.Tests
 			for ( int i = 0; i < 1000 && ( next == null || next.ID != second.ID ); ++i )
 				next = Communicator.RegisterUser( "T1.Next" + i, null );
 			Assert.Equal( second.ID, next.ID );
+			// The old user object no longer owns its reused ID.
+			Assert.False( Communicator.UnregisterUser( second ) );
+			Assert.Same( next, Communicator.FindUserByName( next.Name ) );
 			Assert.Equal( first.ID, Communicator.RegisterUser( "T1.Last", null ).ID );
 		}
 		
@@ -143,6 +146,11 @@ namespace CalmCentral.Tests
 			Assert.Equal( new[] { "T4.News T4.Sender 42 a,1" }, memberListener.Got );
 			Assert.Equal( new[] { "T4.News T4.Sender 42 a,1" }, channelListener.Got );
 			Assert.Empty( defaultListener.Got );
+			
+			// A member that leaves while handling the message does not make the next one miss it.
+			memberListener.Then = () => Communicator.UnlistenToChannel( member, news );
+			news.Broadcast( sender, 43 );
+			Assert.Equal( 2, channelListener.Got.Count );
 		}
 		
 		/// <summary>
@@ -161,6 +169,12 @@ namespace CalmCentral.Tests
 			Communicator.FindChannel( "T5.News" ).Broadcast( sender, "Hello", "world" );
 			Assert.Empty( senderListener.Got );
 			Assert.Equal( new[] { "T5.News T5.Sender Hello world" }, memberListener.Got );
+			
+			var last = new Recorder();
+			Communicator.ListenToChannel( Communicator.RegisterUser( "T5.Last", last ), "T5.News" );
+			memberListener.Then = () => Communicator.UnlistenToChannel( member, "T5.News" );
+			Communicator.FindChannel( "T5.News" ).Broadcast( sender, "Bye" );
+			Assert.Single( last.Got );
 		}
 		
 		/// <summary>

@@ -68,12 +68,13 @@ namespace CalmCentral.Tests
 	}
 	
 	/// <summary>
-	/// A listener that records each message as "channel sender message args", or throws.
+	/// A listener that records each message as "channel sender message args", or throws; then runs <c>Then</c>.
 	/// </summary>
 	internal sealed class Recorder : IComChannelListener
 	{
 		internal readonly List<string> Got = new List<string>();
 		internal bool Throws;
+		internal Action Then;
 		
 		public void OnComMessageReceived( ComChannel channel, ComUser sender, int messageID, object[] args )
 		{
@@ -90,6 +91,8 @@ namespace CalmCentral.Tests
 			if ( this.Throws )
 				throw new InvalidOperationException( "the listener failed" );
 			this.Got.Add( string.Format( "{0} {1} {2} {3}", channel, sender, message, string.Join( ",", args ) ) );
+			if ( this.Then != null )
+				this.Then();
 		}
 	}
 }
