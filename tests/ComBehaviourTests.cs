@@ -3,7 +3,7 @@ namespace CalmCentral.Tests
 	using Xunit;
 	
 	/// <summary>
-	/// Job 9: the component, enabled and disabled as Unity does.
+	/// The component, enabled and disabled as Unity does.
 	/// </summary>
 	public class ComBehaviourTests
 	{

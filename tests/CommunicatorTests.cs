@@ -9,7 +9,7 @@ namespace CalmCentral.Tests
 	public class CommunicatorTests
 	{
 		/// <summary>
-		/// Job 1: names are unique without regard to case, and unregistering frees the name.
+		/// Names are unique without regard to case, and unregistering frees the name.
 		/// </summary>
 		[Fact]
 		public void UsersRegisterUnderUniqueNames()
@@ -61,7 +61,7 @@ namespace CalmCentral.Tests
 		}
 		
 		/// <summary>
-		/// Job 2: channels are found without regard to case and keep the first casing.
+		/// Channels are found without regard to case and keep the first casing.
 		/// </summary>
 		[Fact]
 		public void ChannelsAreFoundWithoutRegardToCase()
@@ -79,7 +79,7 @@ namespace CalmCentral.Tests
 		}
 		
 		/// <summary>
-		/// Job 3: users join and leave channels by name or by channel, and unregistering leaves every channel.
+		/// Users join and leave channels by name or by channel, and unregistering leaves every channel.
 		/// </summary>
 		[Fact]
 		public void UsersListenAndUnlisten()
@@ -124,7 +124,7 @@ namespace CalmCentral.Tests
 		}
 		
 		/// <summary>
-		/// Job 4: a broadcast by ID reaches every member but the sender, the per-channel listener before the default one.
+		/// A broadcast by ID reaches every member but the sender, the per-channel listener before the default one.
 		/// </summary>
 		[Fact]
 		public void BroadcastByIDReachesEveryMemberButTheSender()
@@ -154,7 +154,7 @@ namespace CalmCentral.Tests
 		}
 		
 		/// <summary>
-		/// Job 5: a broadcast by name reaches every member but the sender.
+		/// A broadcast by name reaches every member but the sender.
 		/// </summary>
 		[Fact]
 		public void BroadcastByNameReachesEveryMemberButTheSender()
@@ -195,7 +195,7 @@ namespace CalmCentral.Tests
 		}
 		
 		/// <summary>
-		/// Job 6: a message sent directly reaches a member and is refused for a user outside the channel.
+		/// A message sent directly reaches a member and is refused for a user outside the channel.
 		/// </summary>
 		[Fact]
 		public void SendMessageIsRefusedOutsideTheChannel()
@@ -214,7 +214,7 @@ namespace CalmCentral.Tests
 		}
 		
 		/// <summary>
-		/// Job 10: the package version, and the dll version that the assembly carries.
+		/// The package version, and the dll version that the assembly carries.
 		/// </summary>
 		[Fact]
 		public void VersionsAreCarried()

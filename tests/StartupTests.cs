@@ -21,7 +21,7 @@ namespace CalmCentral.Tests
 		internal static int InitializerRuns;
 		
 		/// <summary>
-		/// Job 7: start runs the initializers and makes the central users, whose receivers join their channels.
+		/// Start runs the initializers and makes the central users, whose receivers join their channels.
 		/// </summary>
 		[Fact]
 		public void StartRunsInitializersAndMakesCentralUsers()
@@ -55,7 +55,7 @@ namespace CalmCentral.Tests
 		}
 		
 		/// <summary>
-		/// Job 8: receivers get the sender's name and the arguments converted, defaulted or dropped, the "any" ones first.
+		/// Receivers get the sender's name and the arguments converted, defaulted or dropped, the "any" ones first.
 		/// </summary>
 		[Fact]
 		public void ReceiversGetConvertedArguments()
