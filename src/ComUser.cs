@@ -139,8 +139,7 @@ namespace CalmCentral
 				ChannelListener channelListener;
 				if ( this.channelListeners.TryGetValue( channel, out channelListener ) )
 				{
-					var result = channelListener.OnMessageReceived( sender, messageID, args );
-					if ( result )
+					if ( channelListener.OnMessageReceived( sender, messageID, args ) )
 						return true;
 				}
 			}
@@ -177,8 +176,7 @@ namespace CalmCentral
 				ChannelListener channelListener;
 				if ( this.channelListeners.TryGetValue( channel, out channelListener ) )
 				{
-					var result = channelListener.OnMessageReceived( sender, messageName, args );
-					if ( result )
+					if ( channelListener.OnMessageReceived( sender, messageName, args ) )
 						return true;
 				}
 			}
