@@ -45,10 +45,10 @@ namespace CalmCentral
 					var channel = Communicator.FindOrCreateChannel( channelName );
 					Communicator.ListenToChannel( this, channel );
 					
-					ChannelListener listener;
-					if ( this.channelListeners.TryGetValue( channel, out listener ) )
+					ChannelListener channelListener;
+					if ( this.channelListeners.TryGetValue( channel, out channelListener ) )
 					{
-						listener.AddReceiverMethod( method );
+						channelListener.AddReceiverMethod( method );
 					}
 				}
 				else
